@@ -195,7 +195,7 @@ namespace FriendsCardBar.Game
             catch { return false; }
         }
 
-        private static List<string> Names(Player p)
+        internal static List<string> Names(Player p)
         {
             // Null cards are skipped. Duplicate cards keep one entry each, so the count includes
             // copies.
@@ -262,6 +262,7 @@ namespace FriendsCardBar.Game
                     // Round tracking only runs when the signature changes. Each player's current
                     // cards are recorded against the current round.
                     if (sig != lastSignature) { lastSignature = sig; foreach (var p in players) Rounds.Update(p.playerID, Names(p), round); Rebuild(players); }
+                    else if (liveInfo != null) ShowText(liveInfo());
                 }
             }
             catch (Exception e)
