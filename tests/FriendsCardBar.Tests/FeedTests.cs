@@ -103,6 +103,9 @@ namespace FriendsCardBar.Tests
                 P(0).data.healthHandler.Revive();
             }
             Assert.Equal(3, FeedLines().Length);
+            Command("feed off");
+            Assert.Null(Find("feed"));
+            Command("feed on");
             Run(5.1f);
             Assert.Empty(FeedLines());
         }

@@ -39,10 +39,17 @@ namespace FriendsCardBar.Tests
         [Fact]
         public void APickThatRaisesAStatShowsInTheTooltipAndTheBreakdown()
         {
-            Pick(1, "Deep Pockets");
+            Hook(GameModeHooks.HookPlayerPickStart);
+            Give(1, "Deep Pockets");
+            var spikes = P(1).gameObject.AddComponent<Spikes>();
             Key(KeyCode.Alpha1);
             Enter(Row(1, "Deep Pockets"));
+            Assert.DoesNotContain("What it did", Info);
+            // The open tooltip is made again once the pick end records the card.
+            Hook(GameModeHooks.HookPlayerPickEnd);
             Assert.Contains("Ammo: 3 -> 6 (+100%)", Info);
+            Assert.Contains("+ Spikes", Info);
+            Object.Destroy(spikes);
             Key(KeyCode.Alpha1);
             string ammo = StatInfo(1, "Ammo");
             Assert.Contains("start 3", ammo);
