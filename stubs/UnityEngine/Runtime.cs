@@ -11,11 +11,9 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float deltaTime { get; private set; }
 
         internal static void Advance(float dt)
         {
-            deltaTime = dt;
             time += dt;
             unscaledTime += dt;
         }
@@ -50,7 +48,6 @@ namespace UnityEngine
     /// <summary>The engine's key numbers: each run of digits is consecutive.</summary>
     public enum KeyCode
     {
-        None = 0,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         BackQuote = 96,
         Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,

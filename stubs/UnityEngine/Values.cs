@@ -67,7 +67,6 @@ namespace UnityEngine
         public Vector2 position { get; }
         public Vector2 size { get; }
         public float width => size.x;
-        public float height => size.y;
     }
 
     public struct Color
