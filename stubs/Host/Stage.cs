@@ -108,7 +108,7 @@ namespace Host
             };
         }
 
-        public static CardInfo NewCard(string title, CardInfo.Rarity rarity, string description,
+        private static CardInfo NewCard(string title, CardInfo.Rarity rarity, string description,
             CardInfoStat[] stats, params CardStatChange[] changes)
         {
             var card = new GameObject(title).AddComponent<CardInfo>();
