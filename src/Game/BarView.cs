@@ -302,7 +302,7 @@ namespace FriendsCardBar.Game
             var s = new System.Text.StringBuilder();
             // Everything Rebuild draws must feed into this string. Anything left out would only
             // show up after some other change forces a rebuild.
-            s.Append(InFight()).Append('|').Append(Plugin.Size).Append('|').Append(KillerOfMe).Append('|').Append(MyDeletablePlayer)
+            s.Append(InFight()).Append('|').Append(Plugin.Size).Append('|').Append(Screen.width).Append('x').Append(Screen.height).Append('|').Append(KillerOfMe).Append('|').Append(MyDeletablePlayer)
                 .Append('|').Append(string.Join(",", Open.Order.Select(id => id + Open.ModeOf(id).ToString()))).Append('|');
             foreach (var p in players)
             {
@@ -684,7 +684,7 @@ namespace FriendsCardBar.Game
         private string CardText(CardInfo card, int playerId, string name, int copy = 0)
         {
             var fact = CardFacts.For(card);
-            int round = Rounds.RoundOf(playerId, name, 0);
+            int round = Rounds.RoundOf(playerId, name, Math.Max(0, copy - 1));
             // Round 0 shows as "from save", a positive round as "picked round N", and a negative
             // round adds nothing.
             string when = round == 0 ? "from save" : round > 0 ? "picked round " + round : "";

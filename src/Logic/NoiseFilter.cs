@@ -10,7 +10,7 @@ namespace FriendsCardBar.Logic
     {
         // Identity members, counters and timers, matched against the lower-cased name.
         private static readonly Regex Noise = new Regex(
-            "timer|until|counter|since|^last|last[A-Z_]|current|index|cooldownleft|elapsed|frame|seed|random|" +
+            "timer|until|counter|since|^last|last_|current|index|cooldownleft|elapsed|frame|seed|random|" +
             "(^|[a-z_])(ID|Id)$|^id$|count$",
             RegexOptions.Compiled);
 
@@ -18,8 +18,8 @@ namespace FriendsCardBar.Logic
         {
             // A null or empty name counts as noise, so it is left out.
             if (string.IsNullOrEmpty(memberName)) return true;
-            // Identity members and boolean flags.
-            if (Regex.IsMatch(memberName, "(ID|Id)$|^id$|^is[A-Z]")) return true;
+            // Identity members, boolean flags and "...Last" followed by a capitalised word.
+            if (Regex.IsMatch(memberName, "(ID|Id)$|^id$|^is[A-Z]|Last[A-Z]")) return true;
             string n = memberName.ToLowerInvariant();
             // Matches anywhere in the name: "currentAmmo", "lastHit" and "ammoCount" are all
             // dropped.
