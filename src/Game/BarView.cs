@@ -425,7 +425,7 @@ namespace FriendsCardBar.Game
             }
             // This is the running depth below the strips. The hint, the feed and the decks stack
             // under it.
-            float left = players.Count * StripH;
+            float depth = players.Count * StripH;
 
             string hint = null;
             var mine = MyDeletablePlayer;
@@ -438,24 +438,23 @@ namespace FriendsCardBar.Game
             if (hint != null)
             {
                 var keys = NewText("keys", strips, StripFont - 5, TMPro.TextAlignmentOptions.Right);
-                Place(keys.rectTransform, -boxW - ColW, -left - 1f, boxW + ColW - 4f, 16f);
+                Place(keys.rectTransform, -boxW - ColW, -depth - 1f, boxW + ColW - 4f, 16f);
                 keys.enableWordWrapping = false;
                 keys.text = Glyphs(hint);
                 // The hint line adds 18 units of depth.
-                left += StripH - 6f;
+                depth += StripH - 6f;
             }
 
-            float feedTop = left + Gap;
-            FeedTop = feedTop;
+            FeedTop = depth + Gap;
 
             // Space is kept for the feed: 3 rows for up to 4 players, otherwise 5, at 20 each plus
             // 8. Four players reserve 68 units.
             float feedH = Plugin.FeedEnabled ? (players.Count <= 4 ? 3 : 5) * RowH + 8f : 0f;
-            float deckTop = feedTop + feedH;
+            float deckTop = FeedTop + feedH;
 
             // Lay the decks out as one row so they always fit the screen. If the
             // row is too wide to show at full size, shrink all of them together;
-            // the "Deck size" setting still sets how big they are at most.
+            // the "Size" setting still sets how big they are at most.
             float right = 0f;
             // Decks go from right to left in open order. Each one adds its width plus the gap, and
             // players who have left are skipped.
@@ -525,11 +524,9 @@ namespace FriendsCardBar.Game
             // This fallback covers a rebuild that runs before RefreshStats has filled this
             // player's rows.
             if (!statRows.TryGetValue(p.playerID, out var rows)) rows = StatsView.Rows(p, Snapshotter.Take(p, Snapshotter.GunOf(p)));
-            const float col = 250f;
-            int capacity = 22;
             int cols = Math.Max(1, DeckLayout.Columns(rows.Count));
-            int lines = Math.Min(rows.Count, capacity);
-            float w = Math.Max(cols * col + Margin, 230f);
+            int lines = Math.Min(rows.Count, DeckLayout.RowsPerColumn);
+            float w = Math.Max(cols * StatColW + Margin, 230f);
             float h = HeaderH + lines * RowH + 24f;
 
             var panel = NewRect("deck" + p.playerID, decks);
@@ -553,15 +550,15 @@ namespace FriendsCardBar.Game
             for (int i = 0; i < rows.Count; i++)
             {
                 var row = rows[i];
-                int c = i / capacity;
-                int l = i % capacity;
+                int c = i / DeckLayout.RowsPerColumn;
+                int l = i % DeckLayout.RowsPerColumn;
                 var line = NewRect("stat" + i, panel);
-                Place(line, Margin / 2f + c * col, -HeaderH - l * RowH, col - 8f, RowH);
+                Place(line, Margin / 2f + c * StatColW, -HeaderH - l * RowH, StatColW - 8f, RowH);
 
                 if (row.Header != null)
                 {
                     var h2 = NewText("h", line, RowFont - 3, TMPro.TextAlignmentOptions.BottomLeft);
-                    Place(h2.rectTransform, 2f, 0f, col - 12f, RowH);
+                    Place(h2.rectTransform, 2f, 0f, StatColW - 12f, RowH);
                     h2.text = "<color=#" + Hex(Muted) + "><b>" + row.Header + "</b></color>";
                 }
                 else
@@ -592,12 +589,11 @@ namespace FriendsCardBar.Game
         private float BuildDeck(Player p, float right, float top)
         {
             if (Open.ModeOf(p.playerID) == DeckMode.Stats) return BuildStats(p, right, top);
-            var stats = DeckModel.EachCopy(Names(p), 2, (name, copy) => Rounds.RoundOf(p.playerID, name, copy) > 0);
+            var copies = DeckModel.EachCopy(Names(p), 2, (name, copy) => Rounds.RoundOf(p.playerID, name, copy) > 0);
             // Same column rule as the stats panel: at most 22 lines per column, and later entries
             // wrap into further columns.
-            const int capacity = 22;
-            int cols = Math.Max(1, DeckLayout.Columns(stats.Count));
-            int shown = Math.Min(stats.Count, capacity);
+            int cols = Math.Max(1, DeckLayout.Columns(copies.Count));
+            int shown = Math.Min(copies.Count, DeckLayout.RowsPerColumn);
             float w = Math.Max(cols * ColW + Margin, 230f);
             float h = HeaderH + shown * RowH + 24f;
 
@@ -625,21 +621,21 @@ namespace FriendsCardBar.Game
             // Look the cards up once per deck, not once per drawn line.
             var currentCards = p.data.currentCards.Where(c => c != null).ToList();
 
-            for (int i = 0; i < stats.Count; i++)
+            for (int i = 0; i < copies.Count; i++)
             {
-                var stat = stats[i];
-                int c = i / capacity;
-                int l = i % capacity;
+                var entry = copies[i];
+                int c = i / DeckLayout.RowsPerColumn;
+                int l = i % DeckLayout.RowsPerColumn;
 
                 var line = NewRect("row" + i, panel);
                 Place(line, Margin / 2f + c * ColW, -HeaderH - l * RowH, ColW - 4f, RowH);
 
                 var highlight = line.gameObject.AddComponent<Image>();
                 // Newly picked rows get a faint tint. Other rows start transparent.
-                highlight.color = new Color(1f, 1f, 1f, stat.IsNew ? 0.06f : 0f);
+                highlight.color = new Color(1f, 1f, 1f, entry.IsNew ? 0.06f : 0f);
 
                 // All copies of a name share the first matching CardInfo.
-                CardInfo card = currentCards.FirstOrDefault(cc => cc.cardName == stat.Name);
+                CardInfo card = currentCards.FirstOrDefault(cc => cc.cardName == entry.Name);
                 var fact = CardFacts.For(card);
                 var dotRt = NewRect("dot", line);
                 Place(dotRt, 2f, -RowH / 2f + 3.5f, 7f, 7f);
@@ -653,18 +649,18 @@ namespace FriendsCardBar.Game
                 text.overflowMode = TMPro.TextOverflowModes.Overflow;
                 text.raycastTarget = false;
                 // Copies after the first get a "#N" suffix.
-                var suffix = stat.Copy > 1 ? " <color=#" + Hex(Muted) + ">#" + stat.Copy + "</color>" : "";
-                text.text = stat.IsNew
-                    ? "<b><color=#FFFFFF>" + Esc(stat.Name) + "</color></b>" + suffix
-                    : "<color=#" + Hex(Body) + ">" + Esc(stat.Name) + "</color>" + suffix;
+                var suffix = entry.Copy > 1 ? " <color=#" + Hex(Muted) + ">#" + entry.Copy + "</color>" : "";
+                text.text = entry.IsNew
+                    ? "<b><color=#FFFFFF>" + Esc(entry.Name) + "</color></b>" + suffix
+                    : "<color=#" + Hex(Body) + ">" + Esc(entry.Name) + "</color>" + suffix;
 
                 var hover = line.gameObject.AddComponent<RowHover>();
                 hover.Card = card;
                 hover.PlayerId = p.playerID;
-                hover.Name = stat.Name;
+                hover.Name = entry.Name;
                 hover.Highlight = highlight;
-                hover.IsNew = stat.IsNew;
-                hover.Copy = stat.Copy;
+                hover.IsNew = entry.IsNew;
+                hover.Copy = entry.Copy;
                 hover.Deletable = p.playerID == MyDeletablePlayer;
             }
             return w;
@@ -690,7 +686,7 @@ namespace FriendsCardBar.Game
             string when = round == 0 ? "from save" : round > 0 ? "picked round " + round : "";
 
             var sb = new System.Text.StringBuilder();
-            sb.Append($"<b><size={18}>{Esc(fact.Name)}</size></b>\n");
+            sb.Append($"<b><size=18>{Esc(fact.Name)}</size></b>\n");
             sb.Append($"<color=#{Hex(fact.RarityColor)}>{Esc(fact.RarityName)}</color><color=#{Hex(Muted)}> · {Esc(fact.Mod)}{(when != "" ? " · " + when : "")}</color>\n");
             foreach (var (label, good) in fact.Stats)
                 sb.Append($"<color={(good ? "#6FDC8C" : "#FF7B7B")}>{Esc(label)}</color>\n");
@@ -757,10 +753,10 @@ namespace FriendsCardBar.Game
             nextCheck = 0f;
             // Calling Update directly opens the deck and rebuilds it before the rows are read.
             Update();
-            var stats = DeckModel.Group(Names(p), 2);
-            if (row >= stats.Count) return;
-            ShowInfo(p.data.currentCards.FirstOrDefault(c => c != null && c.cardName == stats[row].Name), p.playerID, stats[row].Name);
-            Plugin.Log.LogInfo($"[fcb] info (round lookup {Rounds.RoundOf(p.playerID, stats[row].Name, 0)}, current round {round}): " + infoText.text.Replace("\n", " / "));
+            var entries = DeckModel.Group(Names(p), 2);
+            if (row >= entries.Count) return;
+            ShowInfo(p.data.currentCards.FirstOrDefault(c => c != null && c.cardName == entries[row].Name), p.playerID, entries[row].Name);
+            Plugin.Log.LogInfo($"[fcb] info (round lookup {Rounds.RoundOf(p.playerID, entries[row].Name, 0)}, current round {round}): " + infoText.text.Replace("\n", " / "));
         }
 
         // Dev helper: waits for a Card Deletion pick, deletes the first card and logs the outcome.
