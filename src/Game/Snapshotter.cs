@@ -44,7 +44,7 @@ namespace FriendsCardBar.Game
         private static readonly Dictionary<string, FieldInfo> vanilla =
             new Dictionary<string, FieldInfo>();
 
-        /// The gun the Holding component has in hand (null between deeds).
+        /// The gun the Holding component has in hand (null when nothing is held).
         public static Gun GunOf(Player p)
         {
             try
@@ -84,27 +84,27 @@ namespace FriendsCardBar.Game
             for (int i = 0; i < StatCatalog.Known.Count; i++)
             {
                 StatInfo k = StatCatalog.Known[i];
-                string[] pt = k.Key.Split('|');
+                string[] parts = k.Key.Split('|');
                 // Derived entries have no backing field; they are computed below.
-                if (pt[1] == "Derived") continue;
+                if (parts[1] == "Derived") continue;
                 object obj;
                 // A missing object leaves the row absent rather than storing 0.
-                if (!scannable.TryGetValue(pt[1], out obj) || obj == null) continue;
-                FieldInfo f = VanillaField(obj.GetType(), pt[2]);
+                if (!scannable.TryGetValue(parts[1], out obj) || obj == null) continue;
+                FieldInfo f = VanillaField(obj.GetType(), parts[2]);
                 if (f == null) continue;
                 double v;
                 if (TryNumber(f, obj, out v)) s.Values[k.Key] = v;
             }
 
             // The damage a bullet deals: damage * 55 * bulletDamageMultiplier.
-            if (gun != null) s.Values["Gun|Derived|damage"] =
+            if (gun != null) s.Values[StatCatalog.DamageKey] =
                 gun.damage * 55f * gun.bulletDamageMultiplier;
-            if (gun != null) s.Values["Gun|Derived|shotsPerSecond"] = Derived.ShotsPerSecond(
+            if (gun != null) s.Values[StatCatalog.ShotsKey] = Derived.ShotsPerSecond(
                 gun.attackSpeed, gun.defaultCooldown,
                 gun.lockGunToDefault, gun.attackSpeedMultiplier);
-            if (ammo != null) s.Values["Gun|Derived|reload"] = Derived.Reload(
+            if (ammo != null) s.Values[StatCatalog.ReloadKey] = Derived.Reload(
                 ammo.reloadTime, ammo.reloadTimeAdd, ammo.reloadTimeMultiplier);
-            if (block != null) s.Values["Block|Derived|cooldown"] = Derived.BlockCooldown(
+            if (block != null) s.Values[StatCatalog.BlockCooldownKey] = Derived.BlockCooldown(
                 block.cooldown, block.cdAdd, block.cdMultiplier);
 
             // Every other number on the scanned objects, minus the ones above.
@@ -229,8 +229,7 @@ namespace FriendsCardBar.Game
             string key = t.FullName + "." + name;
             FieldInfo f;
             if (!vanilla.TryGetValue(key, out f))
-                vanilla[key] = f = t.GetField(name, BindingFlags.Public
-                    | BindingFlags.NonPublic | BindingFlags.Instance);
+                vanilla[key] = f = t.GetField(name, Inst);
             return f;
         }
 
@@ -246,8 +245,7 @@ namespace FriendsCardBar.Game
         {
             List<FieldInfo> cached;
             if (numericFields.TryGetValue(t, out cached)) return cached;
-            cached = t.GetFields(BindingFlags.Public | BindingFlags.NonPublic
-                | BindingFlags.Instance)
+            cached = t.GetFields(Inst)
                 .Where(f => IsNumeric(f.FieldType)
                     && (f.IsPublic || f.GetCustomAttributes(typeof(SerializeField), true).Length > 0)
                     && f.Name.IndexOf('<') < 0
@@ -262,7 +260,7 @@ namespace FriendsCardBar.Game
             if (listFields.TryGetValue(t, out cached)) return cached;
             // Arrays are not generic types, so only generic lists of non-Unity, non-string classes
             // qualify.
-            cached = t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+            cached = t.GetFields(Inst)
                 .Where(f => f.IsPublic && typeof(IList).IsAssignableFrom(f.FieldType)
                     && f.FieldType.IsGenericType
                     && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.GetGenericArguments()[0])
