@@ -31,22 +31,21 @@ namespace FriendsCardBar.Game {
         private static string lastHow;
 
         public static void Install() {
-            var patch = Plugin.Harmony;
             // Phoenix deaths go through the same prefix and postfix, so they count as deaths too.
             foreach (string method in new[] { "RPCA_Die", "RPCA_Die_Phoenix" }) {
-                patch.Patch(
+                Plugin.Harmony.Patch(
                     original: AccessTools.Method(typeof(HealthHandler), method),
                     prefix: new HarmonyMethod(typeof(DeathWatcher), nameof(BeforeDie)),
                     postfix: new HarmonyMethod(typeof(DeathWatcher), nameof(AfterDie))
                 );
             }
             // Every damage hit, to record who dealt it.
-            patch.Patch(
+            Plugin.Harmony.Patch(
                 original: AccessTools.Method(typeof(HealthHandler), nameof(HealthHandler.DoDamage)),
                 prefix: new HarmonyMethod(typeof(DeathWatcher), nameof(BeforeDamage))
             );
             // Blocked projectile hits, for bounce-back credit.
-            patch.Patch(
+            Plugin.Harmony.Patch(
                 original: AccessTools.Method(typeof(ProjectileHit), nameof(ProjectileHit.RPCA_DoHit)),
                 prefix: new HarmonyMethod(typeof(DeathWatcher), nameof(BeforeHit))
             );
@@ -202,7 +201,7 @@ namespace FriendsCardBar.Game {
                 return;
             }
             try {
-                Player victim = Data(__instance)?.player;
+                Player victim = d.player;
                 if (victim == null) {
                     return;
                 }
@@ -224,8 +223,7 @@ namespace FriendsCardBar.Game {
             int v = victim.playerID;
             // The count goes up before the pick, so a player's first death is picked as death 1.
             deaths[v] = deaths.TryGetValue(v, out int n) ? n + 1 : 1;
-            bool hasPhrase = previousPhrase.TryGetValue(v, out int last);
-            if (!hasPhrase) last = -1;
+            if (!previousPhrase.TryGetValue(v, out int last)) last = -1;
 
             List<string> killerCards = killer == null
                 ? new List<string>()
@@ -264,13 +262,13 @@ namespace FriendsCardBar.Game {
 
         private static void Slay(int victimDigit, int killerDigit) {
             List<Player> players = BarView.Players();
-            int? vs = Keys.StripForDigit(victimDigit);
-            int? ks = Keys.StripForDigit(killerDigit);
+            int? victimStrip = Keys.StripForDigit(victimDigit);
+            int? killerStrip = Keys.StripForDigit(killerDigit);
             // A victim digit with no strip does nothing. A bad killer digit just leaves the kill
             // uncredited.
-            if (vs == null || vs.Value >= players.Count) return;
-            Player killer = ks != null && ks.Value < players.Count ? players[ks.Value] : null;
-            Player victim = players[vs.Value];
+            if (victimStrip == null || victimStrip.Value >= players.Count) return;
+            Player killer = killerStrip != null && killerStrip.Value < players.Count ? players[killerStrip.Value] : null;
+            Player victim = players[victimStrip.Value];
             // ignoreBlock is true, so an active block does not stop the slay.
             victim.data.healthHandler.CallTakeDamage(Vector2.up * 100000f, victim.transform.position, null, killer, true);
         }
