@@ -8,9 +8,8 @@ using UnityEngine.UI;
 
 namespace FriendsCardBar.Game
 {
-    /// Quick-menu messages (changes and lobby events) that popped up while the bar
-    /// was closed. They appear above the resting bar; while the bar is open the
-    /// list docks against it, shortened, so it respects the panel's space.
+    /// The kill feed: the latest kill lines in the top-right corner. While the bar
+    /// shows, the list docks under its strips and shrinks with it.
     internal sealed class FeedView : MonoBehaviour
     {
         /// <summary>
@@ -85,8 +84,8 @@ namespace FriendsCardBar.Game
             area.gameObject.SetActive(show);
             if (!show) return;
 
-            // Same reference size as the card bar, scaled down to fit the padded
-            // space beside the server panel by the same factor, docked under it.
+            // Same reference size as the card bar, scaled down by the bar's fit
+            // while it shows, and docked under its strips.
             area.localScale = Vector3.one * (Plugin.Size * (barOpen ? BarView.Instance.Fit : 1f));
             float top = barOpen ? BarView.Instance.FeedTop : 0f;
             var visible = queue.Visible(Time.unscaledTime, players);
@@ -100,7 +99,7 @@ namespace FriendsCardBar.Game
                 if (tmp.text != text) tmp.text = text;
                 // Fully opaque up to 4 s, then a linear fade to 0 at 5 s; an age of 4.5 s gives
                 // 0.5.
-                float alpha = Mathf.Clamp01(5f - age);
+                float alpha = Mathf.Clamp01(FeedQueue.Lifetime - age);
                 tmp.alpha = alpha;
                 // Regenerates the mesh so preferredWidth below reflects text set this frame.
                 tmp.ForceMeshUpdate();

@@ -3,11 +3,11 @@ using UnityEngine;
 
 namespace FriendsCardBar.Game
 {
-    /// One line of the detail panel: a header card or a number card.
+    /// One line of a stats deck: a group header or a stat.
     internal sealed class StatRow
     {
         /// <summary>
-        /// A header card uses Header; a number card uses Info and Value.
+        /// A header row uses Header; a stat row uses Info and Value.
         /// </summary>
         public string Header;
         public StatInfo Info;

@@ -25,7 +25,7 @@ namespace FriendsCardBar.Logic
         }
 
         /// <summary>
-        /// Where the stat log goes: past the deck panels when that fits, and at the
+        /// Where the info panel goes: past the deck panels when that fits, and at the
         /// available edge otherwise.
         /// </summary>
         public static float InfoLeft(float decksRight, float infoW, float available)
